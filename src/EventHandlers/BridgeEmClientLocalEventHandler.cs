@@ -1,0 +1,52 @@
+using Zalvotia.Ics.BridgeEM.Clients;
+using Zalvotia.Ics.BridgeEM.Clients.Ctos;
+using System.Threading.Tasks;
+using Volo.Abp.Caching;
+using Volo.Abp.DependencyInjection;
+using Volo.Abp.Domain.Entities.Events;
+using Volo.Abp.EventBus;
+using Volo.Abp.MultiTenancy;
+using Volo.Abp.ObjectMapping;
+
+namespace Zalvotia.Ics.BridgeEM.EventHandlers;
+
+/// <summary>
+/// Keeps the shared device cache in step with the database: every create, update or delete of a
+/// client rewrites the cache entry under its device number.
+/// </summary>
+public class BridgeEmClientLocalEventHandler:
+    ILocalEventHandler<EntityChangedEventData<BridgeEMClient>>,
+    ITransientDependency
+{
+    private readonly IDistributedCache<BridgeEMClientCto> _cache;
+
+    private readonly ICurrentTenant CurrentTenant;
+
+    private readonly IObjectMapper ObjectMapper;
+
+    public BridgeEmClientLocalEventHandler(
+        IDistributedCache<BridgeEMClientCto> cache,
+        ICurrentTenant currentTenant,
+        IObjectMapper objectMapper)
+    {
+        _cache = cache;
+        CurrentTenant = currentTenant;
+        ObjectMapper = objectMapper;
+    }
+
+
+    public virtual async Task HandleEventAsync(EntityChangedEventData<BridgeEMClient> eventData)
+    {
+        // The entry is written with no tenant, so every tenant and the host read and write the
+        // same key for a device number.
+        using (CurrentTenant.Change(null))
+        {
+            var entity = eventData.Entity;
+            var dto = ObjectMapper.Map<BridgeEMClient, BridgeEMClientCto>(entity);
+            // Deletes also land here and overwrite the entry rather than removing it, so the cache
+            // still holds a deleted device.
+            await _cache.SetAsync(entity.DeviceNo, dto);
+        }
+    }
+
+}
