@@ -1,0 +1,5 @@
+using Zalvotia.Ics.BridgeEM.Clients.Dtos;
+
+namespace Zalvotia.Ics.BridgeEM.Clients.Ctos;
+
+public class BridgeEMClientCto : BridgeEMClientDto;

@@ -1,0 +1,3 @@
+namespace Zalvotia.Ics.BridgeEM.Localization;
+
+public class BridgeEMResource;
