@@ -42,9 +42,12 @@ public class BridgeEmClientLocalEventHandler:
         using (CurrentTenant.Change(null))
         {
             var entity = eventData.Entity;
+            if (eventData is EntityDeletedEventData<BridgeEMClient>)
+            {
+                await _cache.RemoveAsync(entity.DeviceNo);
+                return;
+            }
             var dto = ObjectMapper.Map<BridgeEMClient, BridgeEMClientCto>(entity);
-            // Deletes also land here and overwrite the entry rather than removing it, so the cache
-            // still holds a deleted device.
             await _cache.SetAsync(entity.DeviceNo, dto);
         }
     }
