@@ -14,7 +14,6 @@ services.AddControllers(o => o.Conventions.Add(new AutoApi())).ConfigureApplicat
 services.AddDbContext<BridgeEMDbContext>((sp, o) => o.UseSqlite(sp.GetRequiredService<IConfiguration>().GetConnectionString("Default")));
 services.AddTransient(typeof(IDistributedCache<,>), typeof(DistributedCache<,>)).AddTransient(typeof(IDistributedCache<>), typeof(DistributedCache<>))
     .AddTransient<ILocalEventHandler<EntityChangedEventData<BridgeEMClient>>, BridgeEmClientLocalEventHandler>().AddLocalization();
-// The cache shared with the device gateway.
 if (builder.Configuration["Redis:Configuration"] is { Length: > 0 } redis)
     services.AddStackExchangeRedisCache(o => o.Configuration = redis);
 else

@@ -30,7 +30,7 @@ namespace Volo.Abp.Domain.Repositories
         public Task<IQueryable<TEntity>> GetQueryableAsync() => Task.FromResult(db.Set<TEntity>().AsQueryable());
         public Task<List<TEntity>> GetListAsync() => db.Set<TEntity>().ToListAsync();
         public async Task<TEntity> GetAsync(Guid id) =>
-            await db.Set<TEntity>().FindAsync(id) ?? throw new KeyNotFoundException($"{typeof(TEntity).Name} {id}");
+            await db.Set<TEntity>().FindAsync(id) ?? throw new KeyNotFoundException();
         public Task<TEntity> InsertAsync(TEntity entity) => SaveAsync(new(db.Add(entity).Entity));
         public Task<TEntity> UpdateAsync(TEntity entity) => SaveAsync(new(db.Update(entity).Entity));
         public async Task DeleteAsync(Guid id) => await SaveAsync(new EntityDeletedEventData<TEntity>(db.Remove(await GetAsync(id)).Entity));

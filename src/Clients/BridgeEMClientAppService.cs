@@ -40,6 +40,7 @@ public class BridgeEMClientAppService : CrudAppService<BridgeEMClient, BridgeEMC
 
     public virtual async Task<BridgeEMClientSettingDto> SaveSettingAsync(UpdateBridgeEMClientSettingDto input)
     {
+        await CheckPolicyAsync(UpdatePolicyName);
         var dto = ObjectMapper.Map<UpdateBridgeEMClientSettingDto, BridgeEMClientSettingDto>(input);
         // Settings live only in the cache and expire one day after the last save; nothing writes
         // them to the database.

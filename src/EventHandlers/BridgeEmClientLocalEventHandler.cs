@@ -11,8 +11,8 @@ using Volo.Abp.ObjectMapping;
 namespace Zalvotia.Ics.BridgeEM.EventHandlers;
 
 /// <summary>
-/// Keeps the shared device cache in step with the database: every create, update or delete of a
-/// client rewrites the cache entry under its device number.
+/// Keeps the shared device cache in step with the database: a create or update of a client
+/// rewrites the cache entry under its device number, and a delete removes it.
 /// </summary>
 public class BridgeEmClientLocalEventHandler:
     ILocalEventHandler<EntityChangedEventData<BridgeEMClient>>,

@@ -71,12 +71,15 @@ namespace Zalvotia.Ics.BridgeEM.Records
 
         public virtual async Task<BridgeEMRecordDto> GetCurrentAsync(Guid clientId)
         {
-            return await _clientRecordCache.GetAsync(clientId);
+            return await HideAlarmAsync(await _clientRecordCache.GetAsync(clientId));
         }
+
+        private async Task<BridgeEMRecordDto> HideAlarmAsync(BridgeEMRecordDto dto) =>
+            await AuthorizationService.IsGrantedAsync("Ics.BridgeEM.BridgeEMRecord.ViewAlarm") || dto?.AlarmState == BridgeEMRecordAlarmState.无告警 ? dto : null;
 
         public virtual async Task<BridgeEMRecordDto> GetTimeReport(Guid clientId)
         {
-            return await _clientRecordCache.GetAsync(clientId);
+            return await HideAlarmAsync(await _clientRecordCache.GetAsync(clientId));
         }
 
         public virtual async Task<ListResultDto<BridgeEmAlarmTypeListDto>> GetAlarmTypeListAsync(
@@ -106,7 +109,7 @@ namespace Zalvotia.Ics.BridgeEM.Records
         public virtual async Task<ListResultDto<BridgeEmAlarmTypeListDto>> GetWorkTimeListAsync(
             GetAlarmTypeListInputDto input)
         {
-            var bridgeEmWorkTimeCto = await _clientWorkTimeCache.GetAsync(input.ClientId.Value) ?? new BridgeEmWorkTimeCto();
+            var bridgeEmWorkTimeCto = await _clientWorkTimeCache.GetAsync(input.ClientId ?? default) ?? new BridgeEmWorkTimeCto();
 
             var result = new List<BridgeEmAlarmTypeListDto>();
             result.Add(new BridgeEmAlarmTypeListDto
